@@ -98,8 +98,8 @@ namespace PeopleEditorMenu.Layouts.PeopleEditorMenu
 
             _adminSettings.SelectionSet = PeopleEditor.Common.CreateStringFromSelections(cblSelectionSetElevated.Items);
             
-            PeopleEditor.PeoplePickerSettings.AdminType type = PeopleEditor.PeoplePickerSettings.AdminType.siteAdmin;
-            // An unknown or empty selection falls back to siteAdmin rather than letting Enum.Parse
+            PeopleEditor.PeoplePickerSettings.AdminType type = PeopleEditor.PeoplePickerSettings.AdminType.SiteAdmin;
+            // An unknown or empty selection falls back to SiteAdmin rather than letting Enum.Parse
             // throw.
             if (Enum.IsDefined(typeof(PeopleEditor.PeoplePickerSettings.AdminType), rblAdminType.SelectedValue))
             {
@@ -136,10 +136,10 @@ namespace PeopleEditorMenu.Layouts.PeopleEditorMenu
         {
             // Cleared first so repeated calls do not add duplicate entries.
             rblAdminType.Items.Clear();
-            ListItem type = new ListItem("Site admin", PeopleEditor.PeoplePickerSettings.AdminType.siteAdmin.ToString());
+            ListItem type = new ListItem("Site admin", PeopleEditor.PeoplePickerSettings.AdminType.SiteAdmin.ToString());
             rblAdminType.Items.Add(type);
 
-            type = new ListItem("Web admin", PeopleEditor.PeoplePickerSettings.AdminType.webAdmin.ToString()); ;
+            type = new ListItem("Web admin", PeopleEditor.PeoplePickerSettings.AdminType.WebAdmin.ToString()); ;
             rblAdminType.Items.Add(type);
         }
 

@@ -132,8 +132,8 @@ namespace ValleNia.Layouts.ValleNia
 
                         // Update elevated admin settings
                         _adminSettings.SelectionSet = PeopleFinderTest.Common.CreateStringFromSelections(cblSelectionSetElevated.Items);
-                        PeopleFinderTest.PeoplePickerSettings.AdminType tosAdmin = PeopleFinderTest.PeoplePickerSettings.AdminType.Site;
-                        // A missing or unknown radio selection falls back to Site rather than
+                        PeopleFinderTest.PeoplePickerSettings.AdminType tosAdmin = PeopleFinderTest.PeoplePickerSettings.AdminType.SiteAdmin;
+                        // A missing or unknown radio selection falls back to SiteAdmin rather than
                         // letting Enum.Parse throw; Enum.IsDefined on a string is case-sensitive
                         // and only matches exact member names.
                         if (Enum.IsDefined(typeof(PeopleFinderTest.PeoplePickerSettings.AdminType), rblAdminType.SelectedValue))
@@ -178,10 +178,10 @@ namespace ValleNia.Layouts.ValleNia
                         rblAdminType.Items.Clear();
 
                         // Create new plain list item
-                        ListItem siteAdmin = new ListItem("Site admin", PeopleFinderTest.PeoplePickerSettings.AdminType.Site.ToString());
+                        ListItem siteAdmin = new ListItem("Site admin", PeopleFinderTest.PeoplePickerSettings.AdminType.SiteAdmin.ToString());
                         rblAdminType.Items.Add(siteAdmin);
 
-                        siteAdmin = new ListItem("Web admin", PeopleFinderTest.PeoplePickerSettings.AdminType.Web.ToString());
+                        siteAdmin = new ListItem("Web admin", PeopleFinderTest.PeoplePickerSettings.AdminType.WebAdmin.ToString());
                         rblAdminType.Items.Add(siteAdmin);
                 }
 
