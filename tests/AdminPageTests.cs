@@ -33,8 +33,7 @@ namespace Tests
         private static Page Open<TPage>(SPWebApplication webApp) where TPage : Page, new()
         {
             TPage page = new TPage();
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", "WebApplicationId=" + webApp.Id),
-                                                  new HttpResponse(TextWriter.Null));
+            Request(webApp);
             foreach (FieldInfo field in typeof(TPage).GetFields(Protected).Where(f => f.IsFamily))
             {
                 field.SetValue(page, Activator.CreateInstance(field.FieldType));
@@ -43,6 +42,24 @@ namespace Tests
             Call(page, "OnLoad", EventArgs.Empty);
             Call(page, "OnPreRender", EventArgs.Empty);
             return page;
+        }
+
+        private static void Request(SPWebApplication webApp)
+        {
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", "WebApplicationId=" + webApp.Id),
+                                                  new HttpResponse(TextWriter.Null));
+        }
+
+        /// <summary>
+        /// Posts the page back with the selector changed to another web application, as SharePoint's selector does.
+        /// </summary>
+        private static void PostBackTo(Page page, SPWebApplication webApp)
+        {
+            Request(webApp);
+            typeof(Page).GetField("isPostBack", Protected).SetValue(page, true);
+            Call(page, "OnLoad", EventArgs.Empty);
+            Call(page, "OnContextChange");
+            Call(page, "OnPreRender", EventArgs.Empty);
         }
 
         private static T Control<T>(Page page, string id)
@@ -95,6 +112,17 @@ namespace Tests
             Assert.Equal("SPGroup", Selected(page, "cblSelectionSetElevated"));
             Assert.Equal("WebAdmin", Selected(page, "rblAdminType"));
             Assert.Equal("true", Selected(page, "rblOnlySearchWithinSiteCollection"));
+
+            SPWebApplication other = new SPWebApplication(typeof(TPage).Name + " too", SPFarm.Local);
+            PeopleEditorTests.Activate(other, receiver, featureId);
+            PostBackTo(page, other);
+
+            Assert.Equal(PeopleEditorTests.AllTypes, Selected(page, "cblSelectionSetCommon"));
+            Assert.Equal("SiteAdmin", Selected(page, "rblAdminType"));
+            Assert.Equal("false", Selected(page, "rblOnlySearchWithinSiteCollection"));
+            PostBackTo(page, new SPWebApplication("without the feature either", SPFarm.Local));
+            Assert.True(Control<Label>(page, "lblErrorMessage").Visible);
+            Assert.False(Control<Button>(page, "BtnOK").Enabled);
 
             page = Open<TPage>(new SPWebApplication("without the feature", SPFarm.Local));
 

@@ -39,7 +39,8 @@ namespace Tests
             Assert.Equal(Globals.FeatureID.ToString(), mod.Owner);
             Assert.Equal("add[@tagType='Microsoft.SharePoint.WebControls.PeopleEditor'][@mappedTagType='PeopleFinderTest.CustPeopleFind,"
                 + typeof(CustPeopleFind).Assembly.FullName + "']", mod.Name);
-            Assert.Equal("<add tagType=\"Microsoft.SharePoint.WebControls.PeopleEditor\" mappedTagType=\"PeopleFinderTest.CustPeopleFind\" />", mod.Value);
+            Assert.Equal("<add tagType=\"Microsoft.SharePoint.WebControls.PeopleEditor\" mappedTagType=\"PeopleFinderTest.CustPeopleFind,"
+                + typeof(CustPeopleFind).Assembly.FullName + "\" />", mod.Value);
             PeoplePickerSettings common = webApp.GetChild<PeoplePickerSettings>(Globals.CommonSettingsName);
             Assert.Equal(PeoplePickerSettings.UserType.Common, common.SettingsForUserType);
             Assert.Equal(PeopleEditorTests.AllTypes, common.SelectionSet);

@@ -66,7 +66,7 @@ namespace Microsoft.SharePoint
         public SPWeb Web { get; set; }
     }
 
-    public class SPSite
+    public class SPSite : IDisposable
     {
         public SPSite(SPWebApplication webApplication)
         {
@@ -76,6 +76,11 @@ namespace Microsoft.SharePoint
         public SPWebApplication WebApplication { get; }
 
         public bool AllowUnsafeUpdates { get; set; }
+
+        /// <summary>
+        /// The root site lives as long as its web application here: there is nothing to release.
+        /// </summary>
+        public void Dispose() { }
     }
 
     /// <summary>

@@ -38,7 +38,10 @@ namespace PeopleEditor.Features.Feature1
         {
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                webApp.Sites[0].AllowUnsafeUpdates = true;
+                using (SPSite site = webApp.Sites[0])
+                {
+                    site.AllowUnsafeUpdates = true;
+                }
 
                 // create tagMapping
                 string typeName = string.Format("PeopleEditor.CustPeopleFind,{0}",
@@ -48,7 +51,7 @@ namespace PeopleEditor.Features.Feature1
                 string name = string.Format("add[@tagType='Microsoft.SharePoint.WebControls.PeopleEditor']" +
                     "[@mappedTagType='{0}']", typeName);
                 string val = "<add tagType=\"Microsoft.SharePoint.WebControls.PeopleEditor\"" +
-                    " mappedTagType=\"PeopleEditor.CustPeopleFind\" />";
+                    " mappedTagType=\"" + typeName + "\" />";
 
                 SPWebConfigModification modification = new SPWebConfigModification
                 {
@@ -60,11 +63,11 @@ namespace PeopleEditor.Features.Feature1
                     Type = SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
                 };
 
-                // Applying the changes writes web.config on the farm's servers. The web
-                // application must then be saved so the change is kept for removal later.
+                // The web application is saved first, so the change is stored for applying and for
+                // removal later. Applying the changes writes web.config on the farm's servers.
                 webApp.WebConfigModifications.Add(modification);
-                webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
                 webApp.Update();
+                webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
 
                 Common.CreatePersistentObjects(webApp);
             });
@@ -90,8 +93,8 @@ namespace PeopleEditor.Features.Feature1
                 // Apply again only if something was removed.
                 if (modCountOld > modifications.Count)
                 {
-                    webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
                     webApp.Update();
+                    webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications();
                 }
 
                 PeoplePickerSettings commonSettings = webApp.

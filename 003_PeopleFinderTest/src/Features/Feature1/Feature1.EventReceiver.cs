@@ -39,7 +39,10 @@ namespace PeopleFinderTest.Features.Feature1
       // Changes to web.config and to persisted objects need farm-level rights.
       SPSecurity.RunWithElevatedPrivileges(delegate()
       {
-        webApp.Sites[0].AllowUnsafeUpdates = true;
+        using (SPSite site = webApp.Sites[0])
+        {
+          site.AllowUnsafeUpdates = true;
+        }
 
         // create a key we can be sure of
         string key = string.Format("add[@tagType='Microsoft.SharePoint.WebControls.PeopleEditor'][@mappedTagType='PeopleFinderTest.CustPeopleFind,{0}']",
@@ -51,7 +54,7 @@ namespace PeopleFinderTest.Features.Feature1
         {
           Path = Globals.WebConfigModificationTagMappingPath,
           Name = key,
-          Value = string.Format("<add tagType=\"Microsoft.SharePoint.WebControls.PeopleEditor\" mappedTagType=\"PeopleFinderTest.CustPeopleFind\" />"),
+          Value = string.Format("<add tagType=\"Microsoft.SharePoint.WebControls.PeopleEditor\" mappedTagType=\"PeopleFinderTest.CustPeopleFind,{0}\" />", Assembly.GetExecutingAssembly().FullName),
           Owner = ownerID,
           Sequence = (uint)1,
           Type = (SPWebConfigModification.SPWebConfigModificationType)SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
@@ -59,10 +62,11 @@ namespace PeopleFinderTest.Features.Feature1
 
         // Owner is set to the feature ID, so retraction removes only this feature's entries.
         webApp.WebConfigModifications.Add(tagdeclaration);
+        // Saved first, so the stored web application holds the new entry when it is applied.
+        webApp.Update();
         // Pushes the pending modifications into web.config for the web application.
         webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications(); 
 
-        webApp.Update();
         // The settings are created after the tag mapping is in place, so the mapped control finds
         // them, or creates them on first load.
         Common.CreatePersistentObjects(webApp);
@@ -89,8 +93,8 @@ namespace PeopleFinderTest.Features.Feature1
         // only update when necessary
         if (modificationsCount > sweColl.Count)
         {
-          webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications(); 
           webApp.Update();
+          webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications(); 
         }
         
         PeoplePickerSettings ppsCommon = webApp.GetChild<PeoplePickerSettings>(Globals.CommonSettingsName);

@@ -12,6 +12,7 @@ namespace PeopleEditorMenu.Layouts.PeopleEditorMenu
     {
         private PeopleEditor.PeoplePickerSettings _commonSettings;
         private PeopleEditor.PeoplePickerSettings _adminSettings;
+        private bool _contextChanged;
 
         protected System.Web.UI.WebControls.Label lblErrorMessage;
         protected WebApplicationSelector Selector;
@@ -61,12 +62,13 @@ namespace PeopleEditorMenu.Layouts.PeopleEditorMenu
 
         /// <summary>
         /// Stored values are applied here, after OnLoad has bound the item lists, so selections
-        /// land on the freshly bound items. On postback the posted control state is kept instead.
+        /// land on the freshly bound items. They are applied again after a postback that changed
+        /// the web application; on other postbacks the posted control state is kept instead.
         /// </summary>
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            if (!IsPostBack)
+            if (!IsPostBack || _contextChanged)
             {
                 // Without the feature the form is disabled and stored settings are never read.
                 if (featureDeployed(currentWebApplication) == false) { featureNotLoaded(); return; }
@@ -78,13 +80,14 @@ namespace PeopleEditorMenu.Layouts.PeopleEditorMenu
 
         /// <summary>
         /// Rebinds the item lists for the newly selected web application, which clears any
-        /// selections on them.
+        /// selections on them; OnPreRender then fills them from its stored settings.
         /// </summary>
         protected void OnContextChange(object sender, EventArgs e)
         {
             if (currentWebApplication != null)
             {
                 initializeControls();
+                _contextChanged = true;
             }
         }
 

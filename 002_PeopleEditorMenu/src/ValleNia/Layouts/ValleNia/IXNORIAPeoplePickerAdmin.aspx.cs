@@ -10,6 +10,7 @@ namespace ValleNia.Layouts.ValleNia
         {
                 private PeopleFinderTest.PeoplePickerSettings _commonSettings;
                 private PeopleFinderTest.PeoplePickerSettings _adminSettings;
+                private bool _contextChanged;
 
                 protected Label lblErrorMessage;
                 protected WebApplicationSelector Selector;
@@ -77,10 +78,11 @@ namespace ValleNia.Layouts.ValleNia
                 {
                         base.OnPreRender(e);
 
-                        // Settings are read only on the first request; on postback the checkbox
-                        // and radio states come from view state, so a refresh here would overwrite
-                        // the user's edits before BtnOK_Click reads them.
-                        if (!Page.IsPostBack)
+                        // Settings are read on the first request and after a postback that
+                        // changed the web application; on other postbacks the checkbox and radio
+                        // states come from view state, so a refresh here would overwrite the
+                        // user's edits before BtnOK_Click reads them.
+                        if (!Page.IsPostBack || _contextChanged)
                         {
                                 // This check uses whatever web application the selector resolves
                                 // to; the controls are disabled rather than hidden so the page
@@ -107,8 +109,10 @@ namespace ValleNia.Layouts.ValleNia
                         // unbound.
                         if (currentWebApplication != null)
                         {
-                                // Refresh the menu control.
+                                // Refresh the menu control; OnPreRender fills it from the
+                                // stored settings.
                                 initializeControls();
+                                _contextChanged = true;
                         }
                 }
 
