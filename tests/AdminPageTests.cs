@@ -52,6 +52,7 @@ namespace Tests
 
         /// <summary>
         /// Posts the page back with the selector changed to another web application, as SharePoint's selector does.
+        /// Mono's Page keeps IsPostBack in the field isPostBack.
         /// </summary>
         private static void PostBackTo(Page page, SPWebApplication webApp)
         {

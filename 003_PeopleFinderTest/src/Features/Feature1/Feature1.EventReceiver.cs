@@ -44,9 +44,10 @@ namespace PeopleFinderTest.Features.Feature1
           site.AllowUnsafeUpdates = true;
         }
 
+        string typeName = string.Format("PeopleFinderTest.CustPeopleFind,{0}", Assembly.GetExecutingAssembly().FullName);
         // create a key we can be sure of
-        string key = string.Format("add[@tagType='Microsoft.SharePoint.WebControls.PeopleEditor'][@mappedTagType='PeopleFinderTest.CustPeopleFind,{0}']",
-                                   Assembly.GetExecutingAssembly().FullName);
+        string key = string.Format("add[@tagType='Microsoft.SharePoint.WebControls.PeopleEditor'][@mappedTagType='{0}']",
+                                   typeName);
 
 
         // create the configuration modifications
@@ -54,7 +55,7 @@ namespace PeopleFinderTest.Features.Feature1
         {
           Path = Globals.WebConfigModificationTagMappingPath,
           Name = key,
-          Value = string.Format("<add tagType=\"Microsoft.SharePoint.WebControls.PeopleEditor\" mappedTagType=\"PeopleFinderTest.CustPeopleFind,{0}\" />", Assembly.GetExecutingAssembly().FullName),
+          Value = string.Format("<add tagType=\"Microsoft.SharePoint.WebControls.PeopleEditor\" mappedTagType=\"{0}\" />", typeName),
           Owner = ownerID,
           Sequence = (uint)1,
           Type = (SPWebConfigModification.SPWebConfigModificationType)SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
