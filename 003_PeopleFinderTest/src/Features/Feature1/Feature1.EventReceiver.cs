@@ -57,8 +57,8 @@ namespace PeopleFinderTest.Features.Feature1
           Name = key,
           Value = string.Format("<add tagType=\"Microsoft.SharePoint.WebControls.PeopleEditor\" mappedTagType=\"{0}\" />", typeName),
           Owner = ownerID,
-          Sequence = (uint)1,
-          Type = (SPWebConfigModification.SPWebConfigModificationType)SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
+          Sequence = 1,
+          Type = SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode
         };
 
         // Owner is set to the feature ID, so retraction removes only this feature's entries.
