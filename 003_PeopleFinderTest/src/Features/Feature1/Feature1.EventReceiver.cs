@@ -78,21 +78,21 @@ namespace PeopleFinderTest.Features.Feature1
     {
       SPSecurity.RunWithElevatedPrivileges(delegate()
       {
-        Collection<SPWebConfigModification> sweColl = webApp.WebConfigModifications;
+        Collection<SPWebConfigModification> modifications = webApp.WebConfigModifications;
         
-        int modificationsCount = sweColl.Count;
+        int modificationsCount = modifications.Count;
         // Iterates backwards so removing an item does not shift the indexes still to be visited.
         for (int i = modificationsCount - 1; i >= 0; i--)
         {
-          SPWebConfigModification swc = sweColl[i];
+          SPWebConfigModification modification = modifications[i];
           
-          if (swc.Owner == ownerID)
+          if (modification.Owner == ownerID)
           {
-            sweColl.Remove(swc);
+            modifications.Remove(modification);
           }
         }
         // only update when necessary
-        if (modificationsCount > sweColl.Count)
+        if (modificationsCount > modifications.Count)
         {
           webApp.Update();
           webApp.Farm.Services.GetValue<SPWebService>().ApplyWebConfigModifications(); 
