@@ -41,16 +41,16 @@ namespace ValleNia.Layouts.ValleNia
                 /// </summary>
                 private bool featureDeployed(SPWebApplication webApp)
                 {
-                        bool featureDeployed = false;
+                        bool featureFound = false;
                         foreach (SPFeature spFeature in webApp.Features)
                         {
                                 if (spFeature.DefinitionId == PeopleFinderTest.Globals.FeatureID)
                                 {
-                                        featureDeployed = true;
+                                        featureFound = true;
                                         break;
                                 }
                         }
-                        return featureDeployed;
+                        return featureFound;
                 }
 
                 protected override void OnLoad(EventArgs e)
@@ -136,15 +136,15 @@ namespace ValleNia.Layouts.ValleNia
 
                         // Update elevated admin settings
                         _adminSettings.SelectionSet = PeopleFinderTest.Common.CreateStringFromSelections(cblSelectionSetElevated.Items);
-                        PeopleFinderTest.PeoplePickerSettings.AdminType tosAdmin = PeopleFinderTest.PeoplePickerSettings.AdminType.SiteAdmin;
+                        PeopleFinderTest.PeoplePickerSettings.AdminType typeOfAdmin = PeopleFinderTest.PeoplePickerSettings.AdminType.SiteAdmin;
                         // A missing or unknown radio selection falls back to SiteAdmin rather than
                         // letting Enum.Parse throw; Enum.IsDefined on a string is case-sensitive
                         // and only matches exact member names.
                         if (Enum.IsDefined(typeof(PeopleFinderTest.PeoplePickerSettings.AdminType), rblAdminType.SelectedValue))
                         {
-                                tosAdmin = (PeopleFinderTest.PeoplePickerSettings.AdminType)Enum.Parse(typeof(PeopleFinderTest.PeoplePickerSettings.AdminType), rblAdminType.SelectedValue);
+                                typeOfAdmin = (PeopleFinderTest.PeoplePickerSettings.AdminType)Enum.Parse(typeof(PeopleFinderTest.PeoplePickerSettings.AdminType), rblAdminType.SelectedValue);
                         }
-                        _adminSettings.TypeOfAdmin = tosAdmin;
+                        _adminSettings.TypeOfAdmin = typeOfAdmin;
 
                         PeopleFinderTest.Common.UpdatePersistentObject(currentWebApplication, _adminSettings);
 
@@ -182,11 +182,11 @@ namespace ValleNia.Layouts.ValleNia
                         rblAdminType.Items.Clear();
 
                         // Create new plain list item
-                        ListItem siteAdmin = new ListItem("Site admin", PeopleFinderTest.PeoplePickerSettings.AdminType.SiteAdmin.ToString());
-                        rblAdminType.Items.Add(siteAdmin);
+                        ListItem adminType = new ListItem("Site admin", PeopleFinderTest.PeoplePickerSettings.AdminType.SiteAdmin.ToString());
+                        rblAdminType.Items.Add(adminType);
 
-                        siteAdmin = new ListItem("Web admin", PeopleFinderTest.PeoplePickerSettings.AdminType.WebAdmin.ToString());
-                        rblAdminType.Items.Add(siteAdmin);
+                        adminType = new ListItem("Web admin", PeopleFinderTest.PeoplePickerSettings.AdminType.WebAdmin.ToString());
+                        rblAdminType.Items.Add(adminType);
                 }
 
                 private void loadStoredSettings()
