@@ -142,7 +142,7 @@ namespace PeopleEditorMenu.Layouts.PeopleEditorMenu
             ListItem type = new ListItem("Site admin", PeopleEditor.PeoplePickerSettings.AdminType.SiteAdmin.ToString());
             rblAdminType.Items.Add(type);
 
-            type = new ListItem("Web admin", PeopleEditor.PeoplePickerSettings.AdminType.WebAdmin.ToString()); ;
+            type = new ListItem("Web admin", PeopleEditor.PeoplePickerSettings.AdminType.WebAdmin.ToString());
             rblAdminType.Items.Add(type);
         }
 
