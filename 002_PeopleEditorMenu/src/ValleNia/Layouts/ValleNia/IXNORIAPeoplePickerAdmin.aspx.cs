@@ -87,8 +87,7 @@ namespace ValleNia.Layouts.ValleNia
                                 // This check uses whatever web application the selector resolves
                                 // to; the controls are disabled rather than hidden so the page
                                 // still renders.
-                                bool deployed = featureDeployed(currentWebApplication);
-                                if (!deployed)
+                                if (!featureDeployed(currentWebApplication))
                                 {
                                         featureNotLoaded();
                                 }
