@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 002: the admin pages (J7, J8) on the farm's web applications, selected by the request.
+    /// 002: the admin pages on the farm's web applications, selected by the request.
     /// </summary>
     public class AdminPageTests
     {

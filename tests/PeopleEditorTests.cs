@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 001: the feature (J1, J2), the picker (J3) and the rules they rest on.
+    /// 001: the feature, the picker and the rules they rest on.
     /// </summary>
     public class PeopleEditorTests
     {

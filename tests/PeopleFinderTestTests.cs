@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 003: the feature (J4, J5), the picker (J6) and the rules they rest on.
+    /// 003: the feature, the picker and the rules they rest on.
     /// </summary>
     public class PeopleFinderTestTests
     {
